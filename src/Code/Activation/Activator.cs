@@ -242,7 +242,7 @@ namespace SelbeRio.Interface.DRM.Code.Activation{
         };
         httpClient.Timeout = TimeSpan.FromSeconds(15);
         bool loadError = false;
-        var endPoint = API_BASE_URL + requestData.EndPoint;
+        var endPoint = (Environment.GetEnvironmentVariable("ACTIVATION_API_URL") ?? API_BASE_URL) + requestData.EndPoint;
         
         if(ProductConfig.getInstance().ActivatorVerboseLoging){
             var postData = requestData.GetPostData().ReadAsStringAsync();

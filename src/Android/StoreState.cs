@@ -1,0 +1,8 @@
+namespace SelbeRio.Interface.DRM.Android{
+    public enum StoreState {
+        WAITING_FOR_INITIALIZE,
+        INITIALIZED,
+        RESTORED,
+        FAILED
+    }
+}

@@ -1,0 +1,6 @@
+namespace SelbeRio.Interface.DRM.Code.Activation{
+    public enum ActivatorRequestType {
+        Activate,
+        Verify
+    }
+}

@@ -1,0 +1,7 @@
+namespace SelbeRio.Interface.DRM.Code.Activation{
+    public enum ActivatorStatus {
+        DEMO,
+        ACTIVATED,
+        ERROR
+    }
+}
