@@ -16,7 +16,8 @@ public class ActivationResultTests
 
     public ActivationResultTests()
     {
-        File.Delete(SaveFilePath);
+        if(File.Exists(SaveFilePath))
+            File.Delete(SaveFilePath);
     }
 
     [Fact]

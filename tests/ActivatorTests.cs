@@ -41,7 +41,8 @@ public class ActivatorTests : IClassFixture<ActivationServerFixture>
 
     public ActivatorTests(ActivationServerFixture server)
     {
-        File.Delete(ActivationResultTests.SaveFilePath);
+        if(File.Exists(ActivationResultTests.SaveFilePath))
+            File.Delete(ActivationResultTests.SaveFilePath);
         Environment.SetEnvironmentVariable("ACTIVATION_API_URL", server.Url);
     }
 
