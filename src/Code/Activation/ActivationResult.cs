@@ -56,9 +56,9 @@ public class ActivationResult
 
 
     private string GetSignature(){
-        var C = new SelbeRio.Data.Crypto();
+        var crypto = new SelbeRio.Data.Crypto();
         string raw = GetRawSignatureString();
-        return C.SignActivation(raw, ProductConfig.getInstance().ACTIVATION_SECRET);
+        return crypto.SignActivation(raw, ProductConfig.getInstance().ACTIVATION_SECRET);
         
     }
 
@@ -77,24 +77,24 @@ public class ActivationResult
 
         var tempResult = new ActivationResult();
 
-        var S = new SelbeRio.Data.JSONSaveFile(ProductConfig.getInstance().SAVEFILE_FOLDER_NAME,"user_info",true,false);
+        var saveFile = new SelbeRio.Data.JSONSaveFile(ProductConfig.getInstance().SAVEFILE_FOLDER_NAME,"user_info",true,false);
         try
         {
-            if(S.newSaveFile)
+            if(saveFile.newSaveFile)
                 tempResult = CreateNew(false, ActivationResultMetadata.UNKNOWN);
             else {
                 // An unknown metadata name becomes UNKNOWN instead of failing the whole read.
-                if(!Enum.TryParse(S["Metadata"].Value, out ActivationResultMetadata tempMetadata))
+                if(!Enum.TryParse(saveFile["Metadata"].Value, out ActivationResultMetadata tempMetadata))
                     tempMetadata = ActivationResultMetadata.UNKNOWN;
-                tempResult.Error = S["Error"].AsBool;
-                tempResult.Activated = S["Activated"].AsBool;
-                tempResult.ActivationID = S["ActivationID"].AsInt;
+                tempResult.Error = saveFile["Error"].AsBool;
+                tempResult.Activated = saveFile["Activated"].AsBool;
+                tempResult.ActivationID = saveFile["ActivationID"].AsInt;
                 tempResult.Metadata = tempMetadata;
-                tempResult.NONCE = Int64.Parse(S["NONCE"].Value);
-                tempResult.Timestamp = Int64.Parse(S["Timestamp"].Value);
-                tempResult.Signature = S["Signature"].Value;
-                tempResult.Key = S["Key"].Value;
-                tempResult.AuthString = S["AuthString"].Value;
+                tempResult.NONCE = Int64.Parse(saveFile["NONCE"].Value);
+                tempResult.Timestamp = Int64.Parse(saveFile["Timestamp"].Value);
+                tempResult.Signature = saveFile["Signature"].Value;
+                tempResult.Key = saveFile["Key"].Value;
+                tempResult.AuthString = saveFile["AuthString"].Value;
             }
         }
         catch {
@@ -123,17 +123,17 @@ public class ActivationResult
     }
 
     private SelbeRio.Data.JSONSaveFile CreateUpdatedSavefileInstance(){
-        var S = new SelbeRio.Data.JSONSaveFile(ProductConfig.getInstance().SAVEFILE_FOLDER_NAME,"user_info",true,false);
-        S["Error"].AsBool = Error;
-        S["Activated"].AsBool =  Activated;
-        S["ActivationID"].AsInt = ActivationID;
-        S["Key"] = Key;
-        S["AuthString"] = AuthString;
-        S["Metadata"] = Metadata.ToString();
-        S["NONCE"] = NONCE.ToString();
-        S["Timestamp"] = Timestamp.ToString();
-        S["Signature"] = Signature;
-        return S;
+        var saveFile = new SelbeRio.Data.JSONSaveFile(ProductConfig.getInstance().SAVEFILE_FOLDER_NAME,"user_info",true,false);
+        saveFile["Error"].AsBool = Error;
+        saveFile["Activated"].AsBool =  Activated;
+        saveFile["ActivationID"].AsInt = ActivationID;
+        saveFile["Key"] = Key;
+        saveFile["AuthString"] = AuthString;
+        saveFile["Metadata"] = Metadata.ToString();
+        saveFile["NONCE"] = NONCE.ToString();
+        saveFile["Timestamp"] = Timestamp.ToString();
+        saveFile["Signature"] = Signature;
+        return saveFile;
     }
 
     /// <summary>

@@ -54,13 +54,13 @@ namespace SelbeRio.Interface.DRM.Code.Activation{
     /// The key is kept for reactivation even when the record has expired or failed Verify.
     /// </summary>
     private void TryLoadFromDisk() {
-        var Verify = ActivationResult.ReadFromFile();
-        if(Verify.Activated){
-            if(!Verify.IsExpired())
-                if(Verify.Verify())
-                    CurrentDefaultFallback = Verify;
-            if(IsValidKey(Verify.Key))
-                KeyForReActtivate = Verify.Key;
+        var storedResult = ActivationResult.ReadFromFile();
+        if(storedResult.Activated){
+            if(!storedResult.IsExpired())
+                if(storedResult.Verify())
+                    CurrentDefaultFallback = storedResult;
+            if(IsValidKey(storedResult.Key))
+                KeyForReActtivate = storedResult.Key;
         }
     }
 
@@ -96,14 +96,14 @@ namespace SelbeRio.Interface.DRM.Code.Activation{
     private void ProccessRequest(string key, ActivatorRequestType requestType) {
         ActivationResult faillback = null;
         IsBusy = true;
-        bool testForFormat = false;
+        bool invalidKeyFormat = false;
 
         if(requestType == ActivatorRequestType.Activate)
             if(!IsValidKey(key))
-                testForFormat = true;
+                invalidKeyFormat = true;
 
 
-        if(!testForFormat) {
+        if(!invalidKeyFormat) {
             //If we have no internet -> fallback
             if(ConnectivityChecker.Status == ConnectivityStatus.NOT_CONNECTED)
                 faillback = ActivationResult.CreateNew(true,ActivationResultMetadata.INTERNET_CHECK_FAIL_LOCAL);

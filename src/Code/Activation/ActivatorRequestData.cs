@@ -125,12 +125,12 @@ namespace SelbeRio.Interface.DRM.Code.Activation{
         }
 
         private string Sign(string[] elements) {
-            var c = new SelbeRio.Data.Crypto();
+            var crypto = new SelbeRio.Data.Crypto();
             // Fields are joined with no separator, so different splits of the same characters sign
             // the same.
             string data = string.Join("",elements);
 
-            return c.SignActivation(data, ProductConfig.getInstance().ACTIVATION_SECRET);
+            return crypto.SignActivation(data, ProductConfig.getInstance().ACTIVATION_SECRET);
 
         }
 
