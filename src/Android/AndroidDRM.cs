@@ -91,9 +91,7 @@ namespace SelbeRio.Interface.DRM.Android{
 
             Debug.Log("Started query for store item!");
 
-            var purchased = DefaultGoogleStore.Instance.CheckIfPurchased(ProductConfig.getInstance().IAP_ITEM_NAME);
-            
-                Purchased = purchased;
+            Purchased = DefaultGoogleStore.Instance.CheckIfPurchased(ProductConfig.getInstance().IAP_ITEM_NAME);
                 DispatchPurchased();
         }
 

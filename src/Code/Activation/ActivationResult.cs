@@ -57,8 +57,7 @@ public class ActivationResult
 
     private string GetSignature(){
         var crypto = new SelbeRio.Data.Crypto();
-        string raw = GetRawSignatureString();
-        return crypto.SignActivation(raw, ProductConfig.getInstance().ACTIVATION_SECRET);
+        return crypto.SignActivation(GetRawSignatureString(), ProductConfig.getInstance().ACTIVATION_SECRET);
         
     }
 

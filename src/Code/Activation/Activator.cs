@@ -281,8 +281,7 @@ namespace SelbeRio.Interface.DRM.Code.Activation{
                 Debug.Log("Request with NOnce "+requestData.NOnce+" got response: "+ resultBody);
             
             var settings = new JsonSerializerSettings();
-            var converter = new StringEnumConverter();
-            settings.Converters.Add(converter);
+            settings.Converters.Add(new StringEnumConverter());
             // StringEnumConverter lets the server send Metadata as its name.
             var result = JsonConvert.DeserializeObject<ActivationResult>(resultBody, settings);
 
