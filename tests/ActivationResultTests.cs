@@ -16,6 +16,12 @@ public class ActivationResultTests
 
     public ActivationResultTests()
     {
+        DeleteSaveFile();
+    }
+
+    // The save folder does not exist before the first save, and File.Delete throws then.
+    public static void DeleteSaveFile()
+    {
         if(File.Exists(SaveFilePath))
             File.Delete(SaveFilePath);
     }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -41,8 +40,7 @@ public class ActivatorTests : IClassFixture<ActivationServerFixture>
 
     public ActivatorTests(ActivationServerFixture server)
     {
-        if(File.Exists(ActivationResultTests.SaveFilePath))
-            File.Delete(ActivationResultTests.SaveFilePath);
+        ActivationResultTests.DeleteSaveFile();
         Environment.SetEnvironmentVariable("ACTIVATION_API_URL", server.Url);
     }
 
